@@ -66,10 +66,9 @@ namespace KBiParbiBD
         private void InicializaServer()
         {
             Set_Appserver(g_valueA, g_valueB);
-            // A login result of 1 is treated as failure here; a CommunicationException or
-            // TimeoutException inside ProgramLogin returns 0, so a login that could not reach the
-            // server does not throw at this point.
-            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
+            // ProgramLogin returns 0 for a failed login, also when it could not reach the server
+            // (CommunicationException or TimeoutException), so that throws with its error text.
+            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 0)
             {
                 throw new COMException(g_Txterror);
             }

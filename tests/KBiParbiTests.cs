@@ -153,6 +153,26 @@ namespace KBiParbiBD.Tests
         }
 
         [Fact]
+        public void ConexionCaida_IngresaDeNuevoYReintenta()
+        {
+            int otroPuerto = PuertoLibre();
+            ServiceHost otroHost = KBiParbiServer.Program.Abrir(otroPuerto);
+            using (KBiParbi otro = new KBiParbi())
+            {
+                otro.Set_Appserver("localhost", otroPuerto.ToString());
+                int ingresos = KBiParbiServer.KBiParbiWCF.Ingresos;
+                object dataOut;
+                string error;
+                Assert.Equal(1, otro.ProgramLogin(new object[] { "ana" }, out dataOut, out error));
+                otroHost.Close();
+                otroHost = KBiParbiServer.Program.Abrir(otroPuerto);
+                Assert.Equal(1, otro.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error));
+                Assert.Equal(ingresos + 2, KBiParbiServer.KBiParbiWCF.Ingresos);
+            }
+            otroHost.Close();
+        }
+
+        [Fact]
         public void Dispose_CierraElCanal()
         {
             Ingresar();

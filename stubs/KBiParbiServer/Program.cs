@@ -16,6 +16,7 @@ namespace KBiParbiServer
         private static readonly ConcurrentDictionary<string, object> datos = new ConcurrentDictionary<string, object>();
         private static readonly ConcurrentDictionary<string, object> parametros = new ConcurrentDictionary<string, object>();
         public static string CodigoPrograma, Empresa;
+        public static int Ingresos;
         private string usuario;
 
         private void ValidarSesion()
@@ -34,6 +35,7 @@ namespace KBiParbiServer
                 return 0;
             }
             usuario = (string)pDataIN[0];
+            Interlocked.Increment(ref Ingresos);
             pDataOUT = new object[] { usuario };
             return 1;
         }
