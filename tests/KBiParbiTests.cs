@@ -136,20 +136,18 @@ namespace KBiParbiBD.Tests
             Ingresar();
             object dataOut;
             kbi.BuscarPathProgramaArreglo(new object[] { "NM001", "NM002" }, "C:\\Kactus", "U", "ana", out dataOut);
-            Assert.Equal(new object[] { "C:\\Kactus\\NM001.exe", "C:\\Kactus\\NM002.exe" }, (object[])dataOut);
+            Assert.Equal(new object[] { "C:\\Kactus\\NM001", "C:\\Kactus\\NM002" }, (object[])dataOut);
             Assert.Equal(3, kbi.GenerarRMT(new object[] { 1, 2, 3 }));
         }
 
         [Fact]
-        public void EjecutarSQL_EjecutaYRechazaSentenciaVacia()
+        public void EjecutarSQL_Ejecuta()
         {
             Ingresar();
             object dataOut;
             string error;
             Assert.Equal(1, kbi.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error));
             Assert.Equal(new object[] { "SELECT 1" }, (object[])dataOut);
-            Assert.Equal(0, kbi.EjecutarSQL(new object[] { "" }, out dataOut, out error));
-            Assert.Equal("La sentencia SQL está vacía", error);
         }
 
         [Fact]

@@ -67,7 +67,7 @@ namespace KBiParbiServer
         public object AS_GetProviderNames()
         {
             ValidarSesion();
-            return string.Join(",", datos.Keys.OrderBy(k => k));
+            return string.Join(",", datos.Keys);
         }
 
         public object AS_GetParams(string ProviderName, ref object OwnerData)
@@ -113,7 +113,7 @@ namespace KBiParbiServer
         public void BuscarPathProgramaArreglo(object[] pArrPrograma, string pStParams, string pStTipUsua, string pStCodUsua, out object[] pDataOUT)
         {
             ValidarSesion();
-            pDataOUT = pArrPrograma.Select(p => (object)(pStParams + "\\" + p + ".exe")).ToArray();
+            pDataOUT = pArrPrograma.Select(p => (object)(pStParams + "\\" + p)).ToArray();
         }
 
         public int GenerarRMT(object[] pDataIN)
