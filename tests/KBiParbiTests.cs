@@ -9,18 +9,22 @@ namespace KBiParbiBD.Tests
 {
     public class KBiParbiTests : IDisposable
     {
-        private static readonly int puerto = PuertoLibre();
-        private static readonly ServiceHost host = KBiParbiServer.Program.Abrir(puerto);
+        // Each test has its own host: Mono's net.tcp listener can lose a connection that arrives while
+        // it starts accepting the next one, so one host never takes a second client in quick succession.
+        private readonly int puerto = PuertoLibre();
+        private ServiceHost host;
         private readonly KBiParbi kbi = new KBiParbi();
 
         public KBiParbiTests()
         {
+            host = KBiParbiServer.Program.Abrir(puerto);
             kbi.Set_Appserver("localhost", puerto.ToString());
         }
 
         public void Dispose()
         {
             kbi.Dispose();
+            host.Close();
         }
 
         private static int PuertoLibre()
@@ -153,21 +157,14 @@ namespace KBiParbiBD.Tests
         [Fact]
         public void ConexionCaida_IngresaDeNuevoYReintenta()
         {
-            int otroPuerto = PuertoLibre();
-            ServiceHost otroHost = KBiParbiServer.Program.Abrir(otroPuerto);
-            using (KBiParbi otro = new KBiParbi())
-            {
-                otro.Set_Appserver("localhost", otroPuerto.ToString());
-                int ingresos = KBiParbiServer.KBiParbiWCF.Ingresos;
-                object dataOut;
-                string error;
-                Assert.Equal(1, otro.ProgramLogin(new object[] { "ana" }, out dataOut, out error));
-                otroHost.Close();
-                otroHost = KBiParbiServer.Program.Abrir(otroPuerto);
-                Assert.Equal(1, otro.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error));
-                Assert.Equal(ingresos + 2, KBiParbiServer.KBiParbiWCF.Ingresos);
-            }
-            otroHost.Close();
+            Ingresar();
+            int ingresos = KBiParbiServer.KBiParbiWCF.Ingresos;
+            host.Close();
+            host = KBiParbiServer.Program.Abrir(puerto);
+            object dataOut;
+            string error;
+            Assert.Equal(1, kbi.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error));
+            Assert.Equal(ingresos + 1, KBiParbiServer.KBiParbiWCF.Ingresos);
         }
 
         [Fact]
