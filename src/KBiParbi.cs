@@ -60,8 +60,8 @@ namespace KBiParbiBD
 
         /// <summary>
         /// Rebuilds the channel from the stored endpoint values and replays the last login. Before
-        /// any successful ProgramLogin, g_data_in is null and the replayed login fails on the array
-        /// cast.
+        /// any ProgramLogin, g_data_in is null, so the replayed login fails and this throws with
+        /// its error text.
         /// </summary>
         private void InicializaServer()
         {
