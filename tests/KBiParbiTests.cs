@@ -9,8 +9,8 @@ namespace KBiParbiBD.Tests
 {
     public class KBiParbiTests : IDisposable
     {
-        // Each test has its own host: Mono's net.tcp listener can lose a connection that arrives while
-        // it starts accepting the next one, so one host never takes a second client in quick succession.
+        // Each test has its own host: Mono's net.tcp listener takes no new connection while a connected
+        // client has sent nothing yet, as the client of a test that fails before its first call.
         private readonly int puerto = PuertoLibre();
         private ServiceHost host;
         private readonly KBiParbi kbi = new KBiParbi();
