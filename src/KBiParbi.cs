@@ -566,13 +566,14 @@ namespace KBiParbiBD
         #region Set_AppServer y Eliminar Instancia
 
         /// <summary>
-        /// Keeps both values so InicializaServer can rebuild the channel later. Each call replaces
-        /// com without closing the previous channel.
+        /// Keeps both values so InicializaServer can rebuild the channel later. Each call closes the
+        /// previous channel, as Dispose does, before it replaces com.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            Dispose();
             com = new KactusDiscovery.ServiceWrapper<ServiceReference.IKBiParbiWCF>(valueA,valueB).Channel;
         }
 

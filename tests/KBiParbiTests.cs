@@ -3,6 +3,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace KBiParbiBD.Tests
@@ -52,6 +53,16 @@ namespace KBiParbiBD.Tests
             Assert.Equal("Debe indicar un usuario", error);
             Assert.Equal(1, kbi.ProgramLogin(new object[] { "ana" }, out dataOut, out error));
             Assert.Equal(new object[] { "ana" }, (object[])dataOut);
+        }
+
+        [Fact]
+        public async Task Set_Appserver_DeNuevoCierraElCanalAnterior()
+        {
+            // The constructor's channel has sent nothing; left open, it holds off the new connection.
+            kbi.Set_Appserver("localhost", puerto.ToString());
+            Task ingreso = Task.Run(() => Ingresar());
+            Assert.Same(ingreso, await Task.WhenAny(ingreso, Task.Delay(TimeSpan.FromSeconds(20))));
+            await ingreso;
         }
 
         [Fact]
