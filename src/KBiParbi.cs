@@ -4,8 +4,8 @@ using System.ServiceModel;
 
 namespace KBiParbiBD
 {
-    [GuidAttribute("58790D93-C3E9-42C9-BEEF-088DAF59BD52")]
-    [ComVisibleAttribute(true)]
+    [Guid("58790D93-C3E9-42C9-BEEF-088DAF59BD52")]
+    [ComVisible(true)]
     public interface IKBiParbi
     {
         void Set_Appserver(string valueA, string valueB);
@@ -27,9 +27,9 @@ namespace KBiParbiBD
         int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError);
     }    
 
-    [GuidAttribute("242C43E3-A1C3-4668-9502-E89E5492CA93")]
-    [ClassInterfaceAttribute(ClassInterfaceType.AutoDual)]
-    [ComVisibleAttribute(true)]
+    [Guid("242C43E3-A1C3-4668-9502-E89E5492CA93")]
+    [ClassInterface(ClassInterfaceType.AutoDual)]
+    [ComVisible(true)]
     [ProgId("KBiParbiBD.KBiParbi")]
     public class KBiParbi : IKBiParbi, Midas.IAppServer, IDisposable
     {
