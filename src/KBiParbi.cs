@@ -89,7 +89,7 @@ namespace KBiParbiBD
                 object objData = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 // A null reply goes back as DBNull so the COM caller receives an empty variant
                 // instead of a null reference.
-                return objData == null ? (object)DBNull.Value : (object)objData;                
+                return objData == null ? DBNull.Value : objData;                
             }
             catch (FaultException ex)
             {
@@ -101,13 +101,13 @@ namespace KBiParbiBD
                 // a new channel is built and logged in before the single retry.
                 InicializaServer();
                 object objData = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return objData == null ? (object)DBNull.Value : (object)objData;
+                return objData == null ? DBNull.Value : objData;
             }
             catch (TimeoutException ext)
             {
                 InicializaServer();
                 object objData = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return objData == null ? (object)DBNull.Value : (object)objData;
+                return objData == null ? DBNull.Value : objData;
             }
             catch (Exception exx)
             {
@@ -590,13 +590,13 @@ namespace KBiParbiBD
         {
             if (com != null)
             {
-                if (((System.ServiceModel.IClientChannel)(com)).State == System.ServiceModel.CommunicationState.Faulted)
+                if (((IClientChannel)com).State == CommunicationState.Faulted)
                 {
-                ((System.ServiceModel.IClientChannel)(com)).Abort();
+                ((IClientChannel)com).Abort();
                 }
                 else
                 {
-                    ((System.ServiceModel.ICommunicationObject)(((System.ServiceModel.IClientChannel)(com)))).Close();
+                    ((IClientChannel)com).Close();
                 }
             }
         }
