@@ -474,8 +474,7 @@ namespace KBiParbiBD
             try
             {
                 object[] arrData_in = (object[])pDataIN;
-                int value = com.GenerarRMT(arrData_in);
-                return value;
+                return com.GenerarRMT(arrData_in);
             }
             catch (FaultException ex)
             {
