@@ -95,7 +95,7 @@ namespace KBiParbiBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException exc)
+            catch (CommunicationException)
             {
                 // The service contract requires a session, so a faulted channel cannot be reused;
                 // a new channel is built and logged in before the single retry.
@@ -103,7 +103,7 @@ namespace KBiParbiBD
                 object objData = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 return objData == null ? DBNull.Value : objData;
             }
-            catch (TimeoutException ext)
+            catch (TimeoutException)
             {
                 InicializaServer();
                 object objData = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
@@ -149,14 +149,14 @@ namespace KBiParbiBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException exc)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 object objData = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref arrParams, ref OwnerData);
                 Params = "";
                 return objData;
             }
-            catch (TimeoutException ext)
+            catch (TimeoutException)
             {
                 InicializaServer();
                 object objData = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref arrParams, ref OwnerData);
@@ -191,7 +191,7 @@ namespace KBiParbiBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException exc)
+            catch (CommunicationException)
             {
                 // Only communication failures are retried here; a timeout goes straight to the
                 // client as the re-login message.
@@ -218,7 +218,7 @@ namespace KBiParbiBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException exc)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetProviderNames();
@@ -243,7 +243,7 @@ namespace KBiParbiBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException exc)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetParams(ProviderName, ref OwnerData);
@@ -268,7 +268,7 @@ namespace KBiParbiBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException exc)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
